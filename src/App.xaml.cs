@@ -1,8 +1,6 @@
 using Telsavex.Core.Security;
 using Telsavex.Core.Services;
 using Telsavex.Core.Utils;
-using QUABERIA.App.Contracts.Services;
-using QUABERIA.App.Services;
 using QUABERIA.App.ViewModels;
 using QUABERIA.App.Views;
 using ObnoRel.Helper;
@@ -20,7 +18,6 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Threading;
-using WpfScreenHelper;
 using CommunityToolkit.Mvvm.Input;
 using System.Data;
 using Application = System.Windows.Application;
@@ -62,11 +59,6 @@ namespace QUABERIA.App
                 }
 
                 // 메뉴가 닫혀 있으면 메뉴를 연다
-                if (_trayMenu == null)
-                {
-                    _trayMenu = new TrayMenu();
-                }
-
                 ShowTrayMenu();
                 _trayMenu._isTrayMenuOpen = true; // 메뉴가 열림 플래그 설정
             }
@@ -127,6 +119,7 @@ namespace QUABERIA.App
         private TrayMenu _trayMenu;
         public bool _isExit = false;
 
+        [RelayCommand]
         private async void ExitApp()
         {
             // VPN 연결 해제
@@ -177,12 +170,13 @@ namespace QUABERIA.App
             // 관리자 권한 체크
             if (!IsRunAsAdministrator())
             {
+                // 재실행된 복사본이 뮤텍스를 얻도록 먼저 닫는다
+                _mutex.Dispose();
+                _ownsMutex = false;
                 // 자동으로 관리자 권한으로 재실행
-                if (!RestartAsAdmin())
-                {
-                    // 관리자 권한 획득 실패 시 종료
-                    Shutdown();
-                }
+                RestartAsAdmin();
+                // 재실행 성공 여부와 관계없이 이 복사본은 종료
+                Shutdown();
                 return;
             }
 

@@ -1,0 +1,6 @@
+namespace QUABERIA.App.ViewModels
+{
+    public class AppState
+    {
+    }
+}
