@@ -127,7 +127,8 @@ namespace QUABERIA.App
             
             _isExit = true;
             // Hiding the icon first stops it from lingering in the tray after exit.
-            _notifyIcon.Visible = false;
+            if (_notifyIcon != null)
+                _notifyIcon.Visible = false;
             Application.Current.Shutdown();
         }
 
@@ -334,14 +335,14 @@ namespace QUABERIA.App
                     window.WindowState = WindowState.Normal;
 
                 // 최상단 강제 활성화
-                if (_window != null)
+                if (window != null)
                 {
                     // The previous Topmost value is put back, so a window that was already pinned
                     // stays pinned.
-                    var oldTop = _window.Topmost;
-                    _window.Topmost = true;
-                    _window.Activate();
-                    _window.Topmost = oldTop;
+                    var oldTop = window.Topmost;
+                    window.Topmost = true;
+                    window.Activate();
+                    window.Topmost = oldTop;
                 }
 
                 // Marks the message as handled so it is not dispatched any further.
